@@ -1,0 +1,10 @@
+/// <summary>
+/// Camera modes of ViewController.Type.
+/// </summary>
+public enum ViewType
+{
+    Perspective,
+    Orthographic,
+    VR,
+    AR,
+}
