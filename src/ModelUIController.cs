@@ -342,7 +342,7 @@ public class ModelUIController : UIController
 
     private void VRSwitch(bool _isOn)
     {
-        ViewController.current.Type = _isOn == true ? ViewType.VR : ViewType.AR;
+        ViewController.current.Type = _isOn == true ? ViewType.VR : ViewType.Perspective;
     }
 
     private void AnimationPanelSwitch(bool _isOn)

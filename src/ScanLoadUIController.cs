@@ -93,12 +93,13 @@ public class ScanLoadUIController : UIController
                     catch
                     {
                         ShowMessage("下载出现异常，点击确定重试");
+                        yield break;
                     }
                 }
             }
 
-            // The scan scene is loaded even after an unpacking error, so the error message is
-            // shown on a screen that is already leaving.
+            // Reached only when unpacking succeeded; after an error the screen stays with the
+            // message, and confirming it retries.
             LoadScene(scene_Scan);
         }
         else

@@ -128,14 +128,15 @@ public class ViewController : MonoBehaviour
     }
 
     /// <summary>
-    /// Touch input is skipped while the pointer is over UI. The orthographic size is still synced
-    /// every frame, so it keeps following SetView tweens.
+    /// Touch and mouse input are skipped while the pointer is over UI. The orthographic size is
+    /// still synced every frame, so it keeps following SetView tweens.
     /// </summary>
     void LateUpdate()
     {
         if (!UIManager.current.IsOverUI)
         {
             UpdateTouchInput();
+            UpdateMouseInput();
         }
 
         CameraPOSynchronize();

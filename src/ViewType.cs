@@ -6,5 +6,4 @@ public enum ViewType
     Perspective,
     Orthographic,
     VR,
-    AR,
 }

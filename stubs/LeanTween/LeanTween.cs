@@ -10,7 +10,6 @@ public static class LeanTween
     {
         public GameObject target;
         public string kind;
-        public Vector3 to;
         public float duration, elapsed;
         public Action<float> apply;
     }
@@ -27,19 +26,19 @@ public static class LeanTween
     {
         var from = gameObject.transform.rotation;
         var target = Quaternion.Euler(to);
-        Add(gameObject, "rotate", to, time, Quaternion.Angle(from, target) < 0.01f, t => gameObject.transform.rotation = Quaternion.Slerp(from, target, t));
+        Add(gameObject, "rotate", time, Quaternion.Angle(from, target) < 0.01f, t => gameObject.transform.rotation = Quaternion.Slerp(from, target, t));
     }
 
     public static void move(GameObject gameObject, Vector3 to, float time)
     {
         var from = gameObject.transform.position;
-        Add(gameObject, "move", to, time, from.Equals(to), t => gameObject.transform.position = Vector3.Lerp(from, to, t));
+        Add(gameObject, "move", time, from.Equals(to), t => gameObject.transform.position = Vector3.Lerp(from, to, t));
     }
 
     public static void moveLocalZ(GameObject gameObject, float to, float time)
     {
         var from = gameObject.transform.localPosition.z;
-        Add(gameObject, "moveLocalZ", new Vector3(0, 0, to), time, from == to, t =>
+        Add(gameObject, "moveLocalZ", time, from == to, t =>
         {
             var position = gameObject.transform.localPosition;
             position.z = from + (to - from) * t;
@@ -49,14 +48,11 @@ public static class LeanTween
 
     public static void cancel(GameObject gameObject) => tweens.RemoveAll(t => t.target == gameObject);
 
-    /// <summary>A new tween replaces the object's tween of the same kind, unless both go to the same target.</summary>
-    static void Add(GameObject target, string kind, Vector3 to, float duration, bool there, Action<float> apply)
+    /// <summary>While the object's tween of a kind runs, newer ones of that kind are dropped.</summary>
+    static void Add(GameObject target, string kind, float duration, bool there, Action<float> apply)
     {
-        if (tweens.Exists(t => t.target == target && t.kind == kind && t.to.Equals(to)))
-            return;
-        tweens.RemoveAll(t => t.target == target && t.kind == kind);
-        if (!there)
-            tweens.Add(new Tween { target = target, kind = kind, to = to, duration = duration, apply = apply });
+        if (!there && !tweens.Exists(t => t.target == target && t.kind == kind))
+            tweens.Add(new Tween { target = target, kind = kind, duration = duration, apply = apply });
     }
 
     static void Update()

@@ -86,7 +86,7 @@ namespace UnityEngine.UI
             }
         }
 
-        internal override string Describe() => on ? " on" : " off";
+        internal override string Describe() => on ? " toggle=on" : " toggle=off";
     }
 
     public class ToggleGroup : Behaviour

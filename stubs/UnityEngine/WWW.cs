@@ -23,18 +23,8 @@ namespace UnityEngine
     public class WWW
     {
         static readonly HttpClient client = new HttpClient();
-        static readonly List<WWW> pending = new List<WWW>();
         readonly Task<(byte[] bytes, string error, Dictionary<string, string> headers)> task;
         AssetBundle bundle;
-
-        static WWW()
-        {
-            Player.BusyChecks.Add(() =>
-            {
-                pending.RemoveAll(w => w.isDone);
-                return pending.Count > 0;
-            });
-        }
 
         public WWW(string url) : this(Fetch(url, null))
         {
@@ -47,7 +37,6 @@ namespace UnityEngine
         WWW(Task<(byte[], string, Dictionary<string, string>)> task)
         {
             this.task = task;
-            pending.Add(this);
         }
 
         static async Task<(byte[], string, Dictionary<string, string>)> Fetch(string url, HttpContent post)
