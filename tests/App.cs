@@ -5,6 +5,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using BookServer;
 
 public sealed class App : IDisposable
@@ -15,6 +17,9 @@ public sealed class App : IDisposable
     /// <summary>The player's data folder: PlayerPrefs, the bundle cache and the temporary cache.</summary>
     public readonly string Data = Directory.CreateTempSubdirectory("arbook").FullName;
     public readonly string Url;
+
+    /// <summary>A step of Run: the book server stops there.</summary>
+    public const string StopServer = "(stop the book server)";
 
     public App()
     {
@@ -47,16 +52,45 @@ public sealed class App : IDisposable
         if (scene != null)
             start.ArgumentList.Add(scene);
         using var process = Process.Start(start);
-        var output = process.StandardOutput.ReadToEndAsync();
+        var output = new StringBuilder();
+        string Output()
+        {
+            lock (output)
+                return output.ToString();
+        }
+        DataReceivedEventHandler read = (_, e) =>
+        {
+            lock (output)
+                output.Append(e.Data == null ? "" : e.Data + "\n");
+        };
+        process.OutputDataReceived += read;
+        process.ErrorDataReceived += read;
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
         foreach (var command in commands)
-            process.StandardInput.WriteLine(command);
+        {
+            if (command != StopServer)
+            {
+                process.StandardInput.WriteLine(command);
+                continue;
+            }
+            // Once the app has run every command before this one, the server goes away.
+            process.StandardInput.WriteLine("wait 0");
+            SpinWait.SpinUntil(() => Output().Contains("> wait 0"), 30000);
+            server.Dispose();
+        }
         process.StandardInput.Close();
         if (!process.WaitForExit(60000))
             process.Kill();
-        return output.Result + process.StandardError.ReadToEnd();
+        process.WaitForExit();
+        return Output();
     }
 
     public string Run(params string[] commands) => RunAt(null, commands);
+
+    /// <summary>The last line that `look` printed for the named object.</summary>
+    public static string Look(string output, string name) =>
+        Array.FindLast(output.Split('\n'), l => l.TrimStart().StartsWith(name + " ") || l.Trim() == name);
 
     public void Dispose()
     {
