@@ -33,7 +33,6 @@ public class BookServerHost : IDisposable
 
     public void Dispose()
     {
-        if (listener.IsListening) listener.Stop();
         listener.Close();
     }
 
