@@ -11,6 +11,7 @@ public static class LeanTween
         public GameObject target;
         public string kind;
         public float duration, elapsed;
+        public int frame;
         public Action<float> apply;
     }
 
@@ -48,11 +49,18 @@ public static class LeanTween
 
     public static void cancel(GameObject gameObject) => tweens.RemoveAll(t => t.target == gameObject);
 
-    /// <summary>While the object's tween of a kind runs, newer ones of that kind are dropped.</summary>
+    /// <summary>
+    /// The last tween of a kind asked for in a frame replaces those asked earlier in that frame; one
+    /// running from an earlier frame is kept, and a newer one dropped.
+    /// </summary>
     static void Add(GameObject target, string kind, float duration, bool there, Action<float> apply)
     {
-        if (!there && !tweens.Exists(t => t.target == target && t.kind == kind))
-            tweens.Add(new Tween { target = target, kind = kind, duration = duration, apply = apply });
+        var running = tweens.Find(t => t.target == target && t.kind == kind);
+        if (running != null && running.frame != Player.frameCount)
+            return;
+        tweens.Remove(running);
+        if (!there)
+            tweens.Add(new Tween { target = target, kind = kind, duration = duration, apply = apply, frame = Player.frameCount });
     }
 
     static void Update()
