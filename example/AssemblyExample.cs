@@ -30,10 +30,7 @@ public class AssemblyExample : MonoBehaviour
 
     static AssemblyAnchor Anchor(string id, Transform root, Vector3 position)
     {
-        var anchor = new GameObject(id).AddComponent<AssemblyAnchor>();
-        anchor.gameObject.AddComponent<Collider>();
-        anchor.transform.parent = root;
-        anchor.transform.localPosition = position;
+        var anchor = Piece<AssemblyAnchor>(id, root, position);
         anchor.anchorID = id;
         anchor.Init();
         return anchor;
@@ -41,11 +38,18 @@ public class AssemblyExample : MonoBehaviour
 
     static AssemblyPart Part(string name, Transform root, Vector3 position)
     {
-        var part = new GameObject(name).AddComponent<AssemblyPart>();
-        part.gameObject.AddComponent<Collider>();
-        part.transform.parent = root;
-        part.transform.localPosition = position;
+        var part = Piece<AssemblyPart>(name, root, position);
         part.partName = name;
         return part;
+    }
+
+    /// <summary>An anchor or a part: a collider under the root at that position.</summary>
+    static T Piece<T>(string name, Transform root, Vector3 position) where T : PartItem, new()
+    {
+        var piece = new GameObject(name).AddComponent<T>();
+        piece.gameObject.AddComponent<Collider>();
+        piece.transform.parent = root;
+        piece.transform.localPosition = position;
+        return piece;
     }
 }

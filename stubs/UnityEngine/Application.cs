@@ -77,6 +77,12 @@ namespace UnityEngine
                 return;
             foreach (var property in info.Properties.Where(p => p.AttributeProvider is PropertyInfo).ToList())
                 info.Properties.Remove(property);
+            // A null string is written as an empty one, as Unity does.
+            foreach (var property in info.Properties.Where(p => p.PropertyType == typeof(string)))
+            {
+                var get = property.Get;
+                property.Get = o => get(o) ?? string.Empty;
+            }
             foreach (var field in info.Type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.IsDefined(typeof(SerializeField))))
             {
                 var property = info.CreateJsonPropertyInfo(field.FieldType, field.Name);
