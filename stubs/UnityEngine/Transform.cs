@@ -54,11 +54,7 @@ namespace UnityEngine
             set => localRotation = parentTransform != null ? Quaternion.Inverse(parentTransform.rotation) * value : value;
         }
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
+        public Vector3 eulerAngles => rotation.eulerAngles;
 
         public Vector3 localEulerAngles
         {
