@@ -28,7 +28,7 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             var coroutine = new Coroutine { routine = routine };
-            if (Player.Step(this, coroutine))
+            if (Player.Step(coroutine))
                 coroutines.Add(coroutine);
             return coroutine;
         }
