@@ -76,15 +76,20 @@ public class ScanLoadUIController : UIController
                             // "../x", are skipped.
                             if (IsInsideFolder(_entryPath, Application.temporaryCachePath) == false)
                                 continue;
+                            // A folder entry holds no marker; the folders of each file are made
+                            // before it is written.
+                            if (myEntry.IsDirectory)
+                                continue;
 
                             // Marker name is the entry name without its last extension; an entry
-                            // with no '.' throws and lands in the catch.
-                            string _name = myEntry.Name.Substring(0, myEntry.Name.LastIndexOf('.'));
+                            // with none keeps its whole name.
+                            string _name = Path.ChangeExtension(myEntry.Name, null);
                             if (LogicManager.CurrentBookMarkerFiles.Contains(_name) == false)
                                 LogicManager.CurrentBookMarkerFiles.Add(_name);
 
                             // Ends holding the path of the last entry written.
                             LogicManager.MarkerCachePath = _entryPath;
+                            Directory.CreateDirectory(Path.GetDirectoryName(LogicManager.MarkerCachePath));
                             byte[] dataByte = new byte[streamReader.Length];
                             streamReader.Read(dataByte, 0, (int)streamReader.Length);
                             File.WriteAllBytes(LogicManager.MarkerCachePath, dataByte);

@@ -43,20 +43,21 @@ public class ScanTests
     }
 
     [Fact]
-    public void EntriesOutsideTheCacheAreSkipped()
+    public void EntriesOutsideTheCacheAreSkippedAndSubfoldersAreUnpacked()
     {
         using var app = new App();
         var zip = Path.Combine(Directory.CreateDirectory(Path.Combine(System.AppContext.BaseDirectory, "data", "Upload", "tests")).FullName, "outside.zip");
         File.Delete(zip);
         using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
         {
-            foreach (var name in new[] { "page1.iset", "../outside.fset", "page1.fset" })
+            foreach (var name in new[] { "page1.iset", "../outside.fset", "markers/", "README", "markers/page2.fset", "page1.fset" })
                 using (var writer = new StreamWriter(archive.CreateEntry(name).Open()))
-                    writer.Write(name);
+                    writer.Write(name.EndsWith('/') ? "" : name);
         }
         var output = app.Run(ScanBook(app, "1", "?file=tests/outside.zip"));
         Assert.Contains("scene: Scan\n", output);
         Assert.True(File.Exists(Path.Combine(app.Data, "cache", "page1.iset")));
+        Assert.True(File.Exists(Path.Combine(app.Data, "cache", "markers", "page2.fset")));
         Assert.False(File.Exists(Path.Combine(app.Data, "outside.fset")));
     }
 
