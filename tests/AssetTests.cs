@@ -121,7 +121,7 @@ public class AssetTests
         using var app = new App();
         var output = app.Run(Heart(app, "touch 100,100", "touch 200,100", "touch", "look",
             "touch 100,100 200,100 300,100", "touch 200,100 300,100 400,100", "touch", "look",
-            "touch 100,100 200,100", "touch 0,100 300,100", "touch", "look", "touch 100,100 200,100", "touch 0,100 2000,100", "touch", "look",
+            "touch 100,100 200,100", "touch 50,100 250,100", "touch 0,100 300,100", "touch", "look", "touch 100,100 200,100", "touch 0,100 2000,100", "touch", "look",
             "click toggle_View", "touch 100,100", "touch 200,100", "look", "touch", "look"));
         var parts = output.Split("> look\n");
         Assert.Contains("  CameraPivot rotation=(0, 20, 0)\n", parts[1]);
