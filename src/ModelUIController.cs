@@ -267,8 +267,8 @@ public class ModelUIController : UIController
 
     private void StructureElementSelect(string _name, string _type, bool _isOn)
     {
-        // Names not in dic_Renderer are looked up as a direct child path under the model; Find
-        // returns null for an unknown name.
+        // Names not in dic_Renderer are looked up as a child path under the model, else by name at
+        // any depth; an unknown name gives null.
         Renderer[] _rendereres;
         if (dic_Renderer.ContainsKey(_name))
         {
@@ -276,7 +276,7 @@ public class ModelUIController : UIController
         }
         else
         {
-            _rendereres = model.transform.Find(_name).GetComponentsInChildren<Renderer>();
+            _rendereres = (model.transform.Find(_name) ?? model.GetComponentsInChildren<Transform>().FirstOrDefault(o => o.name == _name)).GetComponentsInChildren<Renderer>();
         }
 
         foreach (var _item in _rendereres)
@@ -476,17 +476,18 @@ public class ModelUIController : UIController
             Renderer[] _renderers = model.GetComponentsInChildren<Renderer>();
             foreach (var _item in _renderers)
             {
-                dic_Renderer.Add(_item.name, _item);
+                // A repeated name keeps the last renderer and its materials.
+                dic_Renderer[_item.name] = _item;
 
                 // Multi-material renderers keep the whole array; others keep their single
                 // material.
                 if (_item.materials != null && _item.materials.Length != 1)
                 {
-                    dic_Material.Add(_item.name, _item.materials);
+                    dic_Material[_item.name] = _item.materials;
                 }
                 else
                 {
-                    dic_Material.Add(_item.name, new Material[] { _item.material });
+                    dic_Material[_item.name] = new Material[] { _item.material };
                 }
             }
         }
@@ -498,7 +499,7 @@ public class ModelUIController : UIController
             {
                 // Every child is activated so hidden parts get highlight entries and can be shown.
                 _item.gameObject.SetActive(true);
-                if (_item.name.Contains("hl_"))
+                if (_item.name.StartsWith("hl_"))
                 {
                     list_HighlightData.Add(new ModelHighlightData()
                     {

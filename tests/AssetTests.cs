@@ -52,6 +52,9 @@ public class AssetTests
         Assert.Contains("    hl_atrium position=(1, 0, 0) materials=transparent\n    hl_ventricle position=(-1, 0, 0) materials=transparent,transparent\n", parts[1]);
         Assert.Contains("    hl_atrium position=(1, 0, 0) materials=transparent\n    hl_ventricle position=(-1, 0, 0) materials=red,white\n", parts[2]);
         Assert.Contains("    hl_atrium position=(1, 0, 0) materials=red\n    hl_ventricle position=(-1, 0, 0) materials=red,white\n    valve position=(0, 1, 0) materials=white\n", parts[3]);
+        // A spaced file name, repeated renderer names and a highlight group deep in the model.
+        output = app.Run(Open(app, "2", "fileId=f23&value=books/2/blood vessels.android&markerId=m23", "click toggle_Structure", "click hl_aorta", "look"));
+        Assert.Contains("        wall position=(-1, 1, 0) materials=red\n    hl_vein position=(0, -1, 0) materials=transparent\n", output);
         output = app.Run(Cube(app, "click toggle_Structure", "look"));
         Assert.Contains("    txt_Message text=\"当前模型无结构展示\"\n", output);
         Assert.Equal("  toggle_Structure toggle=off", App.Look(output, "toggle_Structure"));

@@ -29,6 +29,9 @@ public class BookServerJobTests
             "uniwebview://file?fileId=f2&value=books/1/heart.android&markerId=m2");
         Assert.Contains("> uniwebview://file2?href=page1.mp4\nscene: Vedio\n", output);
         Assert.Contains("> uniwebview://file?fileId=f2&value=books/1/heart.android&markerId=m2\nscene: Model\n", output);
+        // Links that match no file of the book leave the home page showing.
+        output = app.Run(app.Login, "uniwebview://send_book_info?bookid=1", "uniwebview://file?fileId=f9&value=none&markerId=m9", "uniwebview://file2?href=none.mp4");
+        Assert.EndsWith("> uniwebview://file?fileId=f9&value=none&markerId=m9\n> uniwebview://file2?href=none.mp4\n", output);
     }
 
     [Fact]

@@ -12,11 +12,13 @@ namespace ARBookStore
 
     /// <summary>
     /// A bundle name ending in android, ios or windows is a Model; anything else plays as Vedio.
+    /// None: no asset was found to play.
     /// </summary>
     public enum AssetType
     {
         Model,
         Vedio,
+        None,
     }
 
     /// <summary>

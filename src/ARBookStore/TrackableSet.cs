@@ -200,7 +200,8 @@ namespace ARBookStore
         /// <summary>
         /// The file path is escaped as UTF-8 and then its slashes are restored so directory
         /// separators survive. Example: "models/a.mp4" escapes to "models%2fa.mp4" and comes back
-        /// as "models/a.mp4". The replace runs over the whole URL, token included.
+        /// as "models/a.mp4", and a space, escaped to "+", becomes "%20" as a path needs. The replaces
+        /// run over the whole URL, token included.
         /// </summary>
         public static string GetFileURL(string _file)
         {
@@ -210,7 +211,7 @@ namespace ARBookStore
             } else {
                 url = string.Format("{0}{1}?token={2}", appLocalSettings.FileBaseURL, EscapeURL_UTF8(_file), EscapeURL_UTF8(appLocalSettings.Token));
             }
-            return url.Replace("%2f", "/").Replace("%2F", "/");
+            return url.Replace("%2f", "/").Replace("%2F", "/").Replace("+", "%20");
         }
 
         /// <summary>
@@ -272,7 +273,7 @@ namespace ARBookStore
 
         /// <summary>
         /// All files are scanned, so the last match wins. With no match the previous
-        /// CurrentAssetData stays and its type is derived again.
+        /// CurrentAssetData stays and its type is derived again; with none before, the type is None.
         /// </summary>
         public static void PlayAssetFromAssetsList(string _fileID, string _fileName, string _markerID)
         {
@@ -285,7 +286,8 @@ namespace ARBookStore
             CurrentAssetSource = AssetSource.BookFileList;
             // Names ending in android, ios or windows are treated as models. Everything else plays
             // as video.
-            CurrentAssetType = System.Text.RegularExpressions.Regex.IsMatch(CurrentAssetData.File.Name, "(android|ios|windows)$")
+            CurrentAssetType = CurrentAssetData.File == null ? AssetType.None
+                : System.Text.RegularExpressions.Regex.IsMatch(CurrentAssetData.File.Name, "(android|ios|windows)$")
 				? AssetType.Model : AssetType.Vedio;
         }
 
@@ -300,7 +302,8 @@ namespace ARBookStore
             }
             
             CurrentAssetSource = AssetSource.Ebook;
-            CurrentAssetType = System.Text.RegularExpressions.Regex.IsMatch(CurrentAssetData.File.Name, "(android|ios|windows)$")
+            CurrentAssetType = CurrentAssetData.File == null ? AssetType.None
+                : System.Text.RegularExpressions.Regex.IsMatch(CurrentAssetData.File.Name, "(android|ios|windows)$")
 				? AssetType.Model : AssetType.Vedio;
         }
 
