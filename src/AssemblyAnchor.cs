@@ -113,7 +113,8 @@ public class AssemblyAnchor : PartItem {
 
 	void OnEnable() {
 		if (mCollider) {
-			mCollider.enabled = true;
+			// A filled slot keeps its collider off, as Assembly leaves it.
+			mCollider.enabled = Item == null;
 		}
 	}
 }

@@ -22,9 +22,8 @@ public class VRController : MonoBehaviour
     {
         if (Input.gyro.enabled)
         {
-            // Interpolates from this object's rotation, not cameraRoot's. A factor of 0.5 puts the
-            // camera halfway to the gyro attitude.
-            cameraRoot.rotation = Quaternion.Slerp(transform.rotation, ConvertRotation(Input.gyro.attitude), slerpFactor);
+            // Each frame moves the camera halfway from where it is to the gyro attitude.
+            cameraRoot.rotation = Quaternion.Slerp(cameraRoot.rotation, ConvertRotation(Input.gyro.attitude), slerpFactor);
         }
     }
 
