@@ -275,13 +275,13 @@ public class ViewController : MonoBehaviour
                 if (Input.GetTouch(0).phase == TouchPhase.Moved || Input.GetTouch(1).phase == TouchPhase.Moved)
                 {
                     // Spreading the fingers gives a positive delta and moves the camera closer.
-                    // With zoomSpeed 1, 100 px of spread is 1 unit nearer; the spread is measured
-                    // again each frame.
+                    // With zoomSpeed 1, 100 px of spread is 1 unit nearer; each frame counts
+                    // only the spread since the last one.
                     float delDis = Vector2.Distance(Input.GetTouch(0).position, Input.GetTouch(1).position) - myTouchDistance;
                     float baseValue = -cameraMain.transform.localPosition.z -delDis*zoomSpeed/100;
                     baseValue = Mathf.Clamp(baseValue, zoomRange.x, zoomRange.y);
                     cameraMain.transform.localPosition = new Vector3(0, 0, -baseValue);
-                    myTouchDistance = Vector2.Distance(Input.GetTouch(0).position, Input.GetTouch(1).position);
+                    myTouchDistance += delDis;
                 }
             }
         }
