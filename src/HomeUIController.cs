@@ -102,10 +102,8 @@ public class HomeUIController : UIController {
 
     private void InitLogicManager() {
         // 获得本地文件根目录
-        var path = Application.streamingAssetsPath;
-        // Overwrites the streaming-assets path just read, so pages always load from the Android
-        // asset root.
-        path = "file:///android_asset";
+        // Pages always load from the Android asset root.
+        var path = "file:///android_asset";
 
         // Prefixes the serialized relative root in place. The field would get the prefix twice if
         // InitLogicManager ran again on the same AppData.
@@ -268,13 +266,12 @@ public class HomeUIController : UIController {
                 }
             case "ebook":
                 {
-                    var url = string.Empty;
                     var arg = _body["arg"];
 
                     // Takes everything in "arg" before the last "Upload" and appends "index.html".
                     // If "arg" has no "Upload", LastIndexOf returns -1 and Substring throws, so
                     // the message is dropped with an exception.
-                    url = arg.Substring(0, arg.LastIndexOf("Upload")) + "index.html";
+                    var url = arg.Substring(0, arg.LastIndexOf("Upload")) + "index.html";
                     StartCoroutine("GetEBook", url);
                     break;
                 }
@@ -330,10 +327,10 @@ public class HomeUIController : UIController {
     /// </summary>
     /// <param name="_bookID">图书的唯一标识</param>
     private IEnumerator GetBook(string _bookID) {
-        var _qusetUrl = LogicManager.ServerURL.BookQuest + _bookID;
-        _qusetUrl = LogicManager.URLAddToken(_qusetUrl);
+        var _questUrl = LogicManager.ServerURL.BookQuest + _bookID;
+        _questUrl = LogicManager.URLAddToken(_questUrl);
 
-        var _request = new WWW(_qusetUrl);
+        var _request = new WWW(_questUrl);
         yield return _request;
         // The book data is stored only when the request has no error. Failures are just logged,
         // and the page gets no reply.

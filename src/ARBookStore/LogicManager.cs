@@ -205,7 +205,7 @@ namespace ARBookStore
         /// </summary>
         public static string GetFileURL(string _file)
         {
-            string url = string.Empty;
+            string url;
             if(string.IsNullOrEmpty(appLocalSettings.Token)) {
                 url = string.Format("{0}{1}", appLocalSettings.FileBaseURL, EscapeURL_UTF8(_file));
             } else {
@@ -223,10 +223,10 @@ namespace ARBookStore
             if(!appLocalSettings.UseCustomServer
             && appLocalSettings.RememberMe
             && appLocalSettings.Token != null) {
-                return (appData.LocalHtmlRoot + "mybook.html").SetQueryParam("token", appLocalSettings.Token);
+                return LocalHtmlURL.MyBookList.SetQueryParam("token", appLocalSettings.Token);
             }
 
-            return appData.LocalHtmlRoot + "login.html";
+            return LocalHtmlURL.Login;
         }
 
         /// <summary>
