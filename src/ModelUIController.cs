@@ -87,8 +87,8 @@ public class ModelUIController : UIController
     /// </summary>
     private List<ModelHighlightData> list_HighlightData = new List<ModelHighlightData>();
     /// <summary>
-    /// Keyed by renderer GameObject name, so two renderers with the same name make LoadModel throw
-    /// on Add; lookups below assume unique names.
+    /// Keyed by renderer GameObject name; of two renderers with the same name, LoadModel keeps the
+    /// last.
     /// </summary>
     private Dictionary<string, Renderer> dic_Renderer = new Dictionary<string, Renderer>();
     /// <summary>
@@ -269,17 +269,17 @@ public class ModelUIController : UIController
     {
         // Names not in dic_Renderer are looked up as a child path under the model, else by name at
         // any depth; an unknown name gives null.
-        Renderer[] _rendereres;
+        Renderer[] _renderers;
         if (dic_Renderer.ContainsKey(_name))
         {
-            _rendereres = dic_Renderer[_name].GetComponentsInChildren<Renderer>();
+            _renderers = dic_Renderer[_name].GetComponentsInChildren<Renderer>();
         }
         else
         {
-            _rendereres = (model.transform.Find(_name) ?? model.GetComponentsInChildren<Transform>().FirstOrDefault(o => o.name == _name)).GetComponentsInChildren<Renderer>();
+            _renderers = (model.transform.Find(_name) ?? model.GetComponentsInChildren<Transform>().FirstOrDefault(o => o.name == _name)).GetComponentsInChildren<Renderer>();
         }
 
-        foreach (var _item in _rendereres)
+        foreach (var _item in _renderers)
         {
             // Renderers are written back through dic_Renderer by name, so a child sharing a name
             // with another renderer updates that one instead.
@@ -431,7 +431,7 @@ public class ModelUIController : UIController
                         LoadScene(scene_Home);
                         break;
                     default:
-                        webContainer.EvaluatingJavaScript(string.Format("stop()"));
+                        webContainer.EvaluatingJavaScript("stop()");
                         break;
                 }
                 break;
@@ -622,8 +622,6 @@ public class ModelUIController : UIController
                 list_BoomTo[_toIndex] = list_BoomFrom[_toIndex] + (list_BoomTo[_fromIndex] - list_BoomFrom[_fromIndex]);
             }
         }
-
-        return;
     }
 
     IEnumerator PostLogQuest()

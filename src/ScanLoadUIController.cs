@@ -62,36 +62,36 @@ public class ScanLoadUIController : UIController
         {
             using (var memoryStream = new MemoryStream(_request.bytes))
             {
-                using (var streamReader = new ZipInputStream(memoryStream))
+                using (var zipStream = new ZipInputStream(memoryStream))
                 {
                     // Cleared before reading so the list holds only markers from this zip.
                     LogicManager.CurrentBookMarkerFiles.Clear();
                     try
                     {
-                        ZipEntry myEntry;
-                        while ((myEntry = streamReader.GetNextEntry()) != null)
+                        ZipEntry entry;
+                        while ((entry = zipStream.GetNextEntry()) != null)
                         {
-                            string _entryPath = Path.Combine(Application.temporaryCachePath, myEntry.Name);
+                            string _entryPath = Path.Combine(Application.temporaryCachePath, entry.Name);
                             // Entries whose names resolve outside the cache folder, such as
                             // "../x", are skipped.
                             if (IsInsideFolder(_entryPath, Application.temporaryCachePath) == false)
                                 continue;
                             // A folder entry holds no marker; the folders of each file are made
                             // before it is written.
-                            if (myEntry.IsDirectory)
+                            if (entry.IsDirectory)
                                 continue;
 
                             // Marker name is the entry name without its last extension; an entry
                             // with none keeps its whole name.
-                            string _name = Path.ChangeExtension(myEntry.Name, null);
+                            string _name = Path.ChangeExtension(entry.Name, null);
                             if (LogicManager.CurrentBookMarkerFiles.Contains(_name) == false)
                                 LogicManager.CurrentBookMarkerFiles.Add(_name);
 
                             // Ends holding the path of the last entry written.
                             LogicManager.MarkerCachePath = _entryPath;
                             Directory.CreateDirectory(Path.GetDirectoryName(LogicManager.MarkerCachePath));
-                            byte[] dataByte = new byte[streamReader.Length];
-                            streamReader.Read(dataByte, 0, (int)streamReader.Length);
+                            byte[] dataByte = new byte[zipStream.Length];
+                            zipStream.Read(dataByte, 0, (int)zipStream.Length);
                             File.WriteAllBytes(LogicManager.MarkerCachePath, dataByte);
                         }
                     }

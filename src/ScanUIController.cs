@@ -149,16 +149,16 @@ public class ScanUIController : UIController
             _marker.name = file.MarkerId;
             _marker.transform.parent = markerArea.transform;
 
-            Vector3 localPositoin = _marker.transform.localPosition;
+            Vector3 localPosition = _marker.transform.localPosition;
             // Reparenting keeps the world position, so z and scale are reset to sit flat on the
             // list at normal size.
-            localPositoin.z = 0;
-            _marker.transform.localPosition = localPositoin;
+            localPosition.z = 0;
+            _marker.transform.localPosition = localPosition;
             _marker.transform.localScale = Vector3.one;
 
             _marker.GetComponentInChildren<Text>().text = file.Name;
 
-            Button _btn = _marker.GetComponent<Button>() as Button;
+            Button _btn = _marker.GetComponent<Button>();
             _btn.onClick.AddListener(() => { OnSelectMarker(_marker); });
         }
 

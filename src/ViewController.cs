@@ -301,12 +301,12 @@ public class ViewController : MonoBehaviour
     void RotateAbsorb()
     {
         Vector3 euler = root.eulerAngles;
-        int y = (int)euler.x / 45;
-        euler.x = y % 2 == 0 ? y * 45 : (y+1)*45;
-        y = (int)euler.y / 45;
-        euler.y = y % 2 == 0 ? y * 45 : (y + 1) * 45;
-        y = (int)euler.z / 45;
-        euler.z= y % 2 == 0 ? y * 45 : (y + 1) * 45;
+        int step = (int)euler.x / 45;
+        euler.x = step % 2 == 0 ? step * 45 : (step+1)*45;
+        step = (int)euler.y / 45;
+        euler.y = step % 2 == 0 ? step * 45 : (step + 1) * 45;
+        step = (int)euler.z / 45;
+        euler.z= step % 2 == 0 ? step * 45 : (step + 1) * 45;
         LeanTween.rotate(root.gameObject, euler, 0.2f);
     }
     #endregion
